@@ -256,8 +256,8 @@ public class SeekerLoopingClone : MonoBehaviour {
 						}
 					}
 						
-					velocity = Vector3.zero;	
 				}	
+				velocity = Vector3.zero;	
 				
 				waitTime -= Time.deltaTime;
 				break; 

@@ -117,11 +117,16 @@ public class SeekerLoopingShip : MonoBehaviour {
 				}
 				else {
 					velocity = Vector3.zero;					
+					startTime = Time.time;	// The first boat's countdown starts on arrival
 					seekState = ENDWAYPOINTREACHED;
 				}
 				break;
 			
 			case FIRING:
+				// The ship does not stop for the player: it steers on and goes back to sailing,
+				// the exit points once they are set (six of them) or else the route
+				velocity = moveDirection.normalized * speed;
+				seekState = (waypoint.Length == 6) ? MOVEOFF : NEXTWAYPOINT;
 				break; 
 			
 			case RUNNING:

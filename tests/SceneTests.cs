@@ -39,13 +39,26 @@ public class SceneTests {
 		Assert.True(Distance(ship, spawn.shipWaypoints[4]) < 1.0f);
 		Assert.Equal(3, ship.numberOfBoats);
 		Assert.InRange(ship.ammoCount, 1, 19);
-		Scene.Run(45.0f);
+		Scene.Run(50.0f);
 		Assert.Equal(0, ship.numberOfBoats);
 		Assert.Equal(3, Scene.All<SeekerLoopingOfficer>().Count);
 		Assert.Equal((1, 0), (spawn.killAmount, spawn.score));
 		Scene.Run(15.0f);
 		Assert.True(ship == null);
 		Assert.True(Distance(ship, GameObject.Find("shipleavewaypoint14")) < 1.0f);
+		Assert.Equal((1, 1), (spawn.killAmount, spawn.score));
+	}
+
+	[Fact]
+	public void ShipSailsOnPastThePlayerOnItsRouteAndItsExit () {
+		spawn.player.transform.position = new Vector3(-45, 0, 100);
+		Scene.Frame();
+		SeekerLoopingShip ship = Scene.All<SeekerLoopingShip>().Single();
+		Scene.Run(10.0f);
+		Assert.True(Distance(ship, spawn.shipWaypoints[4]) < 1.0f);
+		spawn.player.transform.position = new Vector3(45, 0, 110);
+		Scene.Run(70.0f);
+		Assert.True(ship == null);
 		Assert.Equal((1, 1), (spawn.killAmount, spawn.score));
 	}
 
