@@ -32,7 +32,7 @@ public class SeekerLoopingClone : MonoBehaviour {
 	Transform[] runAwayPoints;
 	
 	int currentWaypoint;
-	int currentOfficeWaypoint;
+	int currentOfficerWaypoint;
 	
 	public GameObject musketFire;
 	public Transform  musketPos;
@@ -134,7 +134,7 @@ public class SeekerLoopingClone : MonoBehaviour {
 						seekState = RUNAWAY;
 						// Steps back one point because the officer's current index is still the
 						// point it was heading for, not one it already reached.
-						currentOfficeWaypoint--;
+						currentOfficerWaypoint--;
 						
 						// A soldier that runs away counts as a kill for the player.
 						GameObject.Find("SpawnPoint").GetComponent<SpawnPoint>().UpKillAmount();
@@ -145,9 +145,9 @@ public class SeekerLoopingClone : MonoBehaviour {
 						
 						// runAwayPoints is the officer's route, so the charge aims near the
 						// officer's next point with up to 10 units of scatter on each axis.
-						if (currentOfficeWaypoint < runAwayPoints.Length) {	
-							nextTarget.x = runAwayPoints[currentOfficeWaypoint].position.x + Random.Range(-10f, 10f);
-							nextTarget.z = runAwayPoints[currentOfficeWaypoint].position.z + Random.Range(-10f, 10f);
+						if (currentOfficerWaypoint < runAwayPoints.Length) {	
+							nextTarget.x = runAwayPoints[currentOfficerWaypoint].position.x + Random.Range(-10f, 10f);
+							nextTarget.z = runAwayPoints[currentOfficerWaypoint].position.z + Random.Range(-10f, 10f);
 							Random.seed = (int)Time.time;
 						}
 						else {
@@ -167,7 +167,7 @@ public class SeekerLoopingClone : MonoBehaviour {
 				if (currentWaypoint < waypoint.Length &&  (officer != null)) {
 					// Copies the officer's progress every frame so that, if the officer dies, the
 					// soldier knows where along the route to run from.
-					currentOfficeWaypoint = officer.GetComponent<SeekerLoopingOfficer>().GetCurrentWayPoint();
+					currentOfficerWaypoint = officer.GetComponent<SeekerLoopingOfficer>().GetCurrentWayPoint();
 					
 					target.x = waypoint[currentWaypoint].position.x;
 					target.z = waypoint[currentWaypoint].position.z;
@@ -272,8 +272,8 @@ public class SeekerLoopingClone : MonoBehaviour {
 			case OUTOFBULLETS:					
 
 				// Assigns the value before it is decremented, so currentWaypoint gets the old
-				// index and currentOfficeWaypoint ends one lower.
-				currentWaypoint = currentOfficeWaypoint--;
+				// index and currentOfficerWaypoint ends one lower.
+				currentWaypoint = currentOfficerWaypoint--;
 				seekState = RUNAWAY;
 				
 				break; 
@@ -282,9 +282,9 @@ public class SeekerLoopingClone : MonoBehaviour {
 					
 				// At index -1 the target keeps its last value, and the soldier is removed below
 				// once the index reaches zero.
-				if (currentOfficeWaypoint > -1) {
-					target.x = runAwayPoints[currentOfficeWaypoint].position.x;
-					target.z = runAwayPoints[currentOfficeWaypoint].position.z;
+				if (currentOfficerWaypoint > -1) {
+					target.x = runAwayPoints[currentOfficerWaypoint].position.x;
+					target.z = runAwayPoints[currentOfficerWaypoint].position.z;
 				}
 
 				moveDirection.x = target.x - this.transform.position.x;
@@ -293,7 +293,7 @@ public class SeekerLoopingClone : MonoBehaviour {
 				velocity = this.GetComponent<Rigidbody>().velocity;					
 					
 				if (moveDirection.magnitude < 1.0f) {
-					currentOfficeWaypoint--;
+					currentOfficerWaypoint--;
 				}
 				else {
 					velocity = moveDirection.normalized * speed;
@@ -301,14 +301,14 @@ public class SeekerLoopingClone : MonoBehaviour {
 					
 
 				// Reaching the start of the officer's route takes the soldier out of play.
-				if (currentOfficeWaypoint <= 0) {
+				if (currentOfficerWaypoint <= 0) {
 					Destroy (this.gameObject);
 				}
 						
 				break;
 			
 			case RUNATPLAYER:
-				if (currentOfficeWaypoint < runAwayPoints.Length) {
+				if (currentOfficerWaypoint < runAwayPoints.Length) {
 					target.x = nextTarget.x;
 					target.z = nextTarget.z;
 					
@@ -318,10 +318,10 @@ public class SeekerLoopingClone : MonoBehaviour {
 					velocity = this.GetComponent<Rigidbody>().velocity;	
 					
 					if (moveDirection.magnitude < 1.0f) {
-						currentOfficeWaypoint++;
-						if (currentOfficeWaypoint < runAwayPoints.Length) {
-							nextTarget.x = runAwayPoints[currentOfficeWaypoint].position.x + Random.Range(-10f, 10f);
-							nextTarget.z = runAwayPoints[currentOfficeWaypoint].position.z + Random.Range(-10f, 10f);
+						currentOfficerWaypoint++;
+						if (currentOfficerWaypoint < runAwayPoints.Length) {
+							nextTarget.x = runAwayPoints[currentOfficerWaypoint].position.x + Random.Range(-10f, 10f);
+							nextTarget.z = runAwayPoints[currentOfficerWaypoint].position.z + Random.Range(-10f, 10f);
 				
 							Random.seed = (int)Time.time;
 						}
@@ -339,7 +339,7 @@ public class SeekerLoopingClone : MonoBehaviour {
 					}					
 				}	
 				else if (loop == true) {					
-					currentOfficeWaypoint = 0;
+					currentOfficerWaypoint = 0;
 				}
 				else {
 					velocity = Vector3.zero;					
